@@ -41,20 +41,20 @@ public static class Host
     public static string[] Frames(int count, string deltaTime = "0.0166667") => [.. Enumerable.Repeat(Frame(deltaTime), count)];
 
     /// <summary>
-    /// Runs TestScene with setup as the host does, in the root ".", and returns the records written.
+    /// Runs TestScene with setup as the host does and returns the records written.
     /// </summary>
-    public static string[] Run(Action setup, params string[] frames)
+    public static string[] Run(Action setup, string[] frames, string rootPath = ".")
     {
         TestScene.Setup = setup;
-        return Run(typeof(TestScene).FullName!, frames);
+        return Run(typeof(TestScene).FullName!, frames, rootPath);
     }
 
-    public static string[] Run(string startScene, string[] frames)
+    public static string[] Run(string startScene, string[] frames, string rootPath = ".")
     {
         var output = new StringWriter();
         var stdout = Console.Out;
         Console.SetOut(output);
-        try { EngineRuntime.Run(".", startScene, new StringReader(string.Join('\n', frames))); }
+        try { EngineRuntime.Run(rootPath, startScene, new StringReader(string.Join('\n', frames))); }
         finally { Console.SetOut(stdout); }
         return output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
     }

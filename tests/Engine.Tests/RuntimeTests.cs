@@ -25,7 +25,7 @@ public class RuntimeTests
         {
             var probe = Host.Spawn(new(100, 50), new SpriteRenderer("hero.png") { Size = new(32, 16), FallbackColor = new(1, 2, 3), FlipX = true });
             probe.OnUpdate = _ => Render2D.DrawRectangle(1, 2, 3, 4, new(5, 6, 7));
-        }, Host.Frame());
+        }, [Host.Frame()]);
         Assert.Equal(["RECT|1|2|3|4|5|6|7", "CAMERA|0|0|1|1280|720", "SPRITE|84|42|32|16|1|2|3|hero.png|True|False"], output);
     }
 
@@ -135,7 +135,7 @@ public class RuntimeTests
             Edges(Input.IsKeyDown(KeyCode.Space), Input.IsKeyPressed(KeyCode.Space), Input.IsKeyReleased(KeyCode.Space)) + " " +
             Edges(Input.IsMouseButtonDown(MouseButton.Right), Input.IsMouseButtonPressed(MouseButton.Right), Input.IsMouseButtonReleased(MouseButton.Right)) +
             FormattableString.Invariant($" {Input.MousePosition.X},{Input.MousePosition.Y}")),
-            Host.Frame(), Host.Frame(keys: "32", mouse: "10|20", buttons: "1"), Host.Frame(keys: "65,32", mouse: "10|20", buttons: "0,1"), Host.Frame(mouse: "30.5|40"));
+            [Host.Frame(), Host.Frame(keys: "32", mouse: "10|20", buttons: "1"), Host.Frame(keys: "65,32", mouse: "10|20", buttons: "0,1"), Host.Frame(mouse: "30.5|40")]);
         Assert.Equal(["--- --- 0,0", "DP- DP- 10,20", "D-- D-- 10,20", "--R --R 30.5,40"], seen);
     }
 
