@@ -14,7 +14,15 @@ public sealed class AnimatedSpriteRenderer : SpriteRenderer
 
     public float Fps { get; set; } = 8;
 
-    public void AddFrame(string texturePath) { AddAnimation("Default", [texturePath], Fps, true); Play("Default"); }
+    /// <summary>
+    /// Appends to the Default clip; while it runs, the longer clip takes its place without a restart.
+    /// </summary>
+    public void AddFrame(string texturePath)
+    {
+        AddAnimation("Default", [.. _clips.GetValueOrDefault("Default")?.Frames ?? [], texturePath], Fps, true);
+        if (_current?.Name == "Default") _current = _clips["Default"];
+        Play("Default");
+    }
     public void AddAnimation(string name, string[] frames, float fps, bool loop)
     {
         if (frames.Length == 0) throw new ArgumentException("Animation must have at least one frame.", nameof(frames));
