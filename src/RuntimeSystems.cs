@@ -79,7 +79,8 @@ public sealed class Camera
         if (_followTarget is null || _followTarget.IsDestroyed) return;
         var dt = Math.Clamp(deltaTime, 0.0f, 0.05f);
         // Position is the top-left corner; following works on the view centre.
-        var currentCameraCenter = Position + ViewportSize * 0.5f;
+        var visibleSize = ViewportSize / Math.Max(0.01f, Zoom);
+        var currentCameraCenter = Position + visibleSize * 0.5f;
         var desiredCenter = _followTarget.Transform.Position;
         var offset = desiredCenter - currentCameraCenter;
         var target = currentCameraCenter;
@@ -90,7 +91,7 @@ public sealed class Camera
         // target X = desired - 50.
         if (MathF.Abs(offset.X) > halfDeadX) target.X = desiredCenter.X - MathF.Sign(offset.X) * halfDeadX;
         if (MathF.Abs(offset.Y) > halfDeadY) target.Y = desiredCenter.Y - MathF.Sign(offset.Y) * halfDeadY;
-        var desiredPosition = target - ViewportSize * 0.5f;
+        var desiredPosition = target - visibleSize * 0.5f;
         // Exponential smoothing that does not depend on frame rate: smooth 8 at dt 0.016 gives t ≈
         // 0.12. A smooth value of 0 snaps at once.
         var t = _smooth <= 0 ? 1.0f : 1.0f - MathF.Exp(-_smooth * dt);
@@ -132,7 +133,7 @@ public static class DebugDraw
             EngineRuntimeBridge.EmitDebugRect(bounds.Min.X, bounds.Min.Y, bounds.Width, bounds.Height, color);
         }
         // Draws a 16-pixel cross at the camera centre in world units.
-        var center = Camera.Main.Position + Camera.Main.ViewportSize * 0.5f;
+        var center = Camera.Main.Position + Camera.Main.ViewportSize / Math.Max(0.01f, Camera.Main.Zoom) * 0.5f;
         EngineRuntimeBridge.EmitDebugRect(center.X - 8, center.Y - 1, 16, 2, Color.White);
         EngineRuntimeBridge.EmitDebugRect(center.X - 1, center.Y - 8, 2, 16, Color.White);
     }

@@ -110,7 +110,7 @@ public class RuntimeTests
                 if (frame == 4) Camera.Main.SetBounds(0, 0, 950, 1000);
             };
         }, Host.Frames(4));
-        Assert.Equal(["CAMERA|900|450|2|200|100", "CAMERA|900|450|2|200|100", "CAMERA|930|450|2|200|100", "CAMERA|850|450|2|200|100"], output.Where(record => record.StartsWith("CAMERA|")));
+        Assert.Equal(["CAMERA|950|475|2|200|100", "CAMERA|950|475|2|200|100", "CAMERA|980|475|2|200|100", "CAMERA|850|475|2|200|100"], output.Where(record => record.StartsWith("CAMERA|")));
     }
 
     [Fact]
@@ -119,10 +119,11 @@ public class RuntimeTests
         var output = Host.Run(() =>
         {
             DebugDraw.Enabled = true;
+            Camera.Main.Zoom = 2;
             Host.Spawn(Vector2.Zero, new BoxCollider2D()).OnUpdate = frame => DebugDraw.Enabled = frame == 1;
             Host.Spawn(new(200, 0), new BoxCollider2D { IsTrigger = true });
         }, Host.Frames(2));
-        Assert.Equal(["DEBUG_RECT|-32|-32|64|64|255|220|92", "DEBUG_RECT|168|-32|64|64|74|144|226", "DEBUG_RECT|632|359|16|2|255|255|255", "DEBUG_RECT|639|352|2|16|255|255|255"],
+        Assert.Equal(["DEBUG_RECT|-32|-32|64|64|255|220|92", "DEBUG_RECT|168|-32|64|64|74|144|226", "DEBUG_RECT|312|179|16|2|255|255|255", "DEBUG_RECT|319|172|2|16|255|255|255"],
             output.Where(record => record.StartsWith("DEBUG_RECT|")));
     }
 
