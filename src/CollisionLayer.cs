@@ -1,11 +1,11 @@
 namespace Engine;
 
+/// <summary>
+/// CanCollide treats Trigger specially; Player, Wall and Enemy currently collide like any other
+/// layer.
+/// </summary>
 public enum CollisionLayer
 {
-    /// <summary>
-    /// CanCollide treats Trigger specially; Player, Wall and Enemy currently collide like any other
-    /// layer.
-    /// </summary>
     Default,
     Player,
     Wall,

@@ -1,10 +1,10 @@
 namespace Engine;
 
+/// <summary>
+/// One line per message, pipe-separated, on stdout; the host parses it by splitting on '|'.
+/// </summary>
 public static class EngineRuntimeBridge
 {
-    /// <summary>
-    /// One line per message, pipe-separated, on stdout; the host parses it by splitting on '|'.
-    /// </summary>
     public static void EmitLog(string level, string message) => Console.WriteLine("LOG|" + level + "|" + Sanitize(message));
 
     public static void EmitRectangle(float x, float y, float width, float height, Color color) =>

@@ -1,10 +1,10 @@
 namespace Engine;
 
+/// <summary>
+/// Values are Windows virtual-key codes, the numbers the host sends.
+/// </summary>
 public enum KeyCode
 {
-    /// <summary>
-    /// Values are Windows virtual-key codes, the numbers the host sends.
-    /// </summary>
     Enter = 13,
     Shift = 16,
     Control = 17,

@@ -1,10 +1,10 @@
 namespace Engine;
 
+/// <summary>
+/// Values are fixed numbers, so renumbering changes the button each one names.
+/// </summary>
 public enum MouseButton
 {
-    /// <summary>
-    /// Values are fixed numbers, so renumbering changes the button each one names.
-    /// </summary>
     Left = 0,
     Right = 1,
     Middle = 2
